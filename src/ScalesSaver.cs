@@ -18,6 +18,22 @@ namespace ScalesView
         public int SearchPort = 5001;
     }
 
+    /// <summary>
+    /// Hotkeys, stored as they are with BinaryFormatter.
+    /// </summary>
+    [Serializable()]
+    public class KeyConfig
+    {
+    }
+
+    /// <summary>
+    /// The scale table, stored as it is with BinaryFormatter.
+    /// </summary>
+    [Serializable()]
+    public class ScalesList
+    {
+    }
+
     public class ScalesSaver
     {
         // путь к файлу
