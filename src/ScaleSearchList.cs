@@ -8,6 +8,7 @@ using System.Net.NetworkInformation;
 using System.Threading;
 using System.Windows.Forms;
 using System.IO.Ports;
+using Scales;
 
 namespace ScalesView
 {
