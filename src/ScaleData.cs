@@ -206,7 +206,7 @@ namespace ScalesView
                 {
                     InData1 = new byte[mSerialPort.BytesToRead];
                     mSerialPort.Read(InData1, 0, InData1.Length);
-                    if (InData.Length != 2)
+                    if (InData1.Length != 2)
                         return -1;
                 }                
                 else
