@@ -71,6 +71,7 @@ namespace ScalesView
         }
 
         public bool isWork;
+        static readonly bool isMono = Type.GetType("Mono.Runtime") != null;
         public bool Start(string port)
         {
             try
@@ -124,6 +125,8 @@ namespace ScalesView
             // Returns -1 when the port is closed or the line is rejected. It returns 0 on success,
             // and the reading is then in the public fields.
             if (!isWork) return -1;
+            // Mono's SerialPort never raises DataReceived, so there the waiting bytes are read here.
+            try { if (isMono && mPort.BytesToRead > 0) DataReceivedHandler(mPort, null); } catch { }
             string tsbuf;
             int gramm, kg;
             lock (dataLock)
