@@ -37,14 +37,20 @@ namespace ScalesView.Tests
         {
             Directory.SetCurrentDirectory(oldDir);
             foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
+            {
+                ScaleForm tile = f as ScaleForm;
+                if (tile != null && tile.mScaleInfo.ScaleProtokol != ScaleData.Protocols.NoProtokol)
+                    tile.SetEnableDriver(false);
                 f.Close();
+            }
             Directory.Delete(Path, true);
         }
     }
 
     /// <summary>
     /// Closes every message box the program shows while it is alive, on whichever thread, and
-    /// keeps their texts.
+    /// keeps their texts; any other modal form that describe knows is described and closed too.
+    /// Only modal forms are touched: their thread runs the modal loop, so Invoke returns.
     /// </summary>
     sealed class MessageBoxes : IDisposable
     {
@@ -52,7 +58,7 @@ namespace ScalesView.Tests
         volatile bool stop;
         readonly Thread watcher;
 
-        public MessageBoxes()
+        public MessageBoxes(Func<Form, string> describe = null)
         {
             watcher = new Thread(() =>
             {
@@ -62,13 +68,21 @@ namespace ScalesView.Tests
                     try
                     {
                         foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
-                            if (f.GetType().Name == "MessageBoxForm" && f.Visible)
+                        {
+                            string text = null;
+                            if (f.Visible && f.Modal)
                                 f.Invoke((Action)(() =>
                                 {
-                                    lock (Texts)
-                                        Texts.Add((string)f.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(f));
-                                    f.Close();
+                                    text = f.GetType().Name == "MessageBoxForm"
+                                        ? (string)Private.Get(f, "msgbox_text")
+                                        : describe == null ? null : describe(f);
+                                    if (text != null)
+                                        f.Close();
                                 }));
+                            if (text != null)
+                                lock (Texts)
+                                    Texts.Add(text);
+                        }
                     }
                     catch (InvalidOperationException) { }
                 }
@@ -81,6 +95,32 @@ namespace ScalesView.Tests
         {
             stop = true;
             watcher.Join();
+        }
+    }
+
+    /// <summary>
+    /// The stand-ins of stubs/run, which tests/run starts: their readings are set here.
+    /// </summary>
+    static class Stub
+    {
+        public static void Set(string name, string reading)
+        {
+            string dir = Environment.GetEnvironmentVariable("SCALES_STUBS") ?? "/tmp/scalesview-stubs";
+            System.IO.File.WriteAllText(System.IO.Path.Combine(dir, name), reading);
+        }
+
+        /// <summary>
+        /// Pumps the UI until the condition holds or the time is up.
+        /// </summary>
+        public static bool WaitFor(Func<bool> condition, int milliseconds = 5000)
+        {
+            DateTime end = DateTime.Now.AddMilliseconds(milliseconds);
+            while (!condition() && DateTime.Now < end)
+            {
+                Application.DoEvents();
+                Thread.Sleep(50);
+            }
+            return condition();
         }
     }
 
