@@ -305,6 +305,9 @@ namespace ScalesView
             FL = new F_Load("Идет поиск...");
             FL.Show();
             FL.Update();
+            // The port typed in the "Порт:" box becomes the stored one.
+            int port;
+            if (int.TryParse(menuPort.Text, out port)) mFormSizes.SearchPort = port;
             // Mode 1 searches on the stored port; mode 0 searches without one.
             if (GlobalSettings.isTCP_En)
                 StartScaleSearch(mFormSizes.SearchPort, 1);
