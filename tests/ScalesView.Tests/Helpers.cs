@@ -36,13 +36,13 @@ namespace ScalesView.Tests
         public void Dispose()
         {
             Directory.SetCurrentDirectory(oldDir);
-            foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
-            {
-                ScaleForm tile = f as ScaleForm;
-                if (tile != null && tile.mScaleInfo.ScaleProtokol != ScaleData.Protocols.NoProtokol)
+            List<Form> forms = Application.OpenForms.Cast<Form>().ToList();
+            // Tiles are stopped first, so that their workers let go of the stand-ins' ports.
+            foreach (ScaleForm tile in forms.SelectMany(f => f.MdiChildren).Concat(forms).OfType<ScaleForm>().Distinct())
+                if (tile.mScaleInfo.ScaleProtokol != ScaleData.Protocols.NoProtokol)
                     tile.SetEnableDriver(false);
+            foreach (Form f in forms)
                 f.Close();
-            }
             Directory.Delete(Path, true);
         }
     }

@@ -49,6 +49,8 @@ namespace ScalesView.Tests
             Assert.Equal(0, p2.OpenConnection("/dev/ttyUSB1", ScaleData.Protocols.Protokol_2));
             try
             {
+                // A tile stopped between its request and its read leaves the reply in the pty.
+                p2.GetWeigth();
                 foreach (int[] code in new[] { new[] { 0, 1 }, new[] { 1, 0 }, new[] { 5, 5 } })
                 {
                     Stub.Set("p2", string.Format("weight=-70000 division={0} stable=0 net=1", code[0]));
@@ -72,6 +74,8 @@ namespace ScalesView.Tests
             Assert.Equal(0, stndr.OpenConnection("/dev/ttyUSB2", ScaleData.Protocols.Protokol_stndr));
             try
             {
+                // A tile stopped between its request and its read leaves the reply in the pty.
+                stndr.GetWeigth();
                 Stub.Set("stndr", "weight=-1000 division=4 stable=1 net=0");
                 Assert.Equal(0, stndr.GetWeigth());
                 Assert.Equal(new[] { -1000, 4, 1, 0, 0 }, new[] { stndr.Weight, stndr.Division, stndr.Stable, stndr.bTare, stndr.ErrorCode });
