@@ -38,18 +38,6 @@ namespace ScalesView.Tests
     /// </summary>
     public class Edition100Tests
     {
-        static ScaleForm Tile(ScaleData.Protocols protocol, string connection, string sn, ScaleData.RS232Boude boude = ScaleData.RS232Boude.Baude4800)
-        {
-            MainScalesView form = new MainScalesView();
-            form.Show();
-            ScaleInfo si = new ScaleInfo(form.mKeys);
-            si.LoadFromTCPSearch(new ScaleData { IsScale = true, Protokol = protocol, Connection = connection, SN = sn, Boude = boude });
-            ScaleForm tile = new ScaleForm(si);
-            tile.MdiParent = form;
-            tile.Show();
-            return tile;
-        }
-
         static string Text(ScaleForm tile, string label)
         {
             return ((Label)Private.Get(tile, label)).Text;
@@ -68,8 +56,7 @@ namespace ScalesView.Tests
             using (new Edition100())
             using (new TempHome())
             {
-                MainScalesView form = new MainScalesView();
-                form.Show();
+                MainScalesView form = Windows.Start();
                 form.mFormSizes.SearchPort = 6001;
                 ((ToolStripTextBox)Private.Get(form, "menuPort")).Text = "5001";
                 Private.Call(form, "MenuSearchNewScales_Click", form, EventArgs.Empty);
@@ -88,7 +75,7 @@ namespace ScalesView.Tests
             using (new Edition100())
             using (new TempHome())
             {
-                ScaleForm tile = Tile(ScaleData.Protocols.Protokol_100, "127.0.1.2:5001", "12345");
+                ScaleForm tile = Windows.Tile(Windows.Start(), ScaleData.Protocols.Protokol_100, "127.0.1.2:5001", "12345");
                 Shows(tile, "1.234 кг");
                 Assert.Equal(new[] { "Scale-100", "ID: 12345", "Ethernet" }, new[] { Text(tile, "lScaleName"), Text(tile, "lScaleID"), Text(tile, "lInterface") });
                 Stub.Set("p100", "sn=12345 error=8");
@@ -111,7 +98,7 @@ namespace ScalesView.Tests
             using (new Edition100())
             using (new TempHome())
             {
-                ScaleForm tile = Tile(ScaleData.Protocols.Protokol_100, "/dev/ttyUSB3", "23456", ScaleData.RS232Boude.Baude57600);
+                ScaleForm tile = Windows.Tile(Windows.Start(), ScaleData.Protocols.Protokol_100, "/dev/ttyUSB3", "23456", ScaleData.RS232Boude.Baude57600);
                 Shows(tile, "1.234 кг");
                 Assert.Equal("RS232", Text(tile, "lInterface"));
                 Stub.Set("p100serial", "sn=23456 error=50");
@@ -127,7 +114,7 @@ namespace ScalesView.Tests
             using (new Edition100())
             using (new TempHome())
             {
-                ScaleForm tile = Tile(ScaleData.Protocols.Protokol_1C, "127.0.1.3:5001", "34567");
+                ScaleForm tile = Windows.Tile(Windows.Start(), ScaleData.Protocols.Protokol_1C, "127.0.1.3:5001", "34567");
                 Shows(tile, "1.234 кг");
                 Stub.Set("1c", "sn=34567 error=21");
                 Shows(tile, "Ошибка!");

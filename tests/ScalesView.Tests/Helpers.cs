@@ -124,6 +124,31 @@ namespace ScalesView.Tests
         }
     }
 
+    static class Windows
+    {
+        public static MainScalesView Start()
+        {
+            MainScalesView form = new MainScalesView();
+            form.Show();
+            Application.DoEvents();
+            return form;
+        }
+
+        /// <summary>
+        /// A tile in the main window for a scale as the search reports it.
+        /// </summary>
+        public static ScaleForm Tile(MainScalesView form, ScaleData.Protocols protocol, string connection, string sn = "",
+            ScaleData.RS232Boude boude = ScaleData.RS232Boude.Baude4800)
+        {
+            ScaleInfo si = new ScaleInfo(form.mKeys);
+            si.LoadFromTCPSearch(new ScaleData { IsScale = true, Protokol = protocol, Connection = connection, SN = sn, Boude = boude });
+            ScaleForm tile = new ScaleForm(si);
+            tile.MdiParent = form;
+            tile.Show();
+            return tile;
+        }
+    }
+
     static class Private
     {
         public static object Call(object target, string method, params object[] args)

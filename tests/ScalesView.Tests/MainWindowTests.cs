@@ -10,31 +10,23 @@ namespace ScalesView.Tests
 {
     public class MainWindowTests
     {
-        static MainScalesView Start()
-        {
-            MainScalesView form = new MainScalesView();
-            form.Show();
-            Application.DoEvents();
-            return form;
-        }
-
         [Fact]
         public void LoadWritesItsFilesRestoresThemAndWarnsOnAnUnreadableScaleFile()
         {
             using (TempHome home = new TempHome())
             using (MessageBoxes boxes = new MessageBoxes())
             {
-                MainScalesView form = Start();
+                MainScalesView form = Windows.Start();
                 Assert.StartsWith("ScalesView BK/2/Stndr v", form.Text);
                 Assert.True(File.Exists(home.File("Form.dat")) && File.Exists(home.File("Keys.dat")));
                 form.Close();
 
                 File.WriteAllText(home.File("Scales.dat"), "not a scale table");
-                Start().Close();
+                Windows.Start().Close();
                 Assert.Equal(new[] { "Ошибка чтения файла параметров весов (E7005)" }, boxes.Texts);
                 Assert.NotEqual("not a scale table", File.ReadAllText(home.File("Scales.dat")));
 
-                Start().Close();
+                Windows.Start().Close();
                 Assert.Single(boxes.Texts);
             }
         }
@@ -45,7 +37,7 @@ namespace ScalesView.Tests
             using (TempHome home = new TempHome())
             using (MessageBoxes boxes = new MessageBoxes())
             {
-                MainScalesView form = Start();
+                MainScalesView form = Windows.Start();
                 Private.Call(form, "MenuHelp_Click", form, EventArgs.Empty);
                 Thread.Sleep(300);
                 Assert.Equal(new[] { "Файл справки отсутствует!" }, boxes.Texts);
@@ -64,14 +56,9 @@ namespace ScalesView.Tests
         {
             using (new TempHome())
             {
-                MainScalesView form = Start();
+                MainScalesView form = Windows.Start();
                 for (int i = 0; i < 4; i++)
-                {
-                    ScaleForm tile = new ScaleForm(new ScaleInfo(form.mKeys));
-                    tile.MdiParent = form;
-                    tile.Show();
-                    form.mScaleForm.Add(tile);
-                }
+                    form.mScaleForm.Add(Windows.Tile(form, ScaleData.Protocols.NoProtokol, ""));
                 form.Size = new Size(500, 100);
                 Private.Call(form, "MainScalesView_ResizeEnd", form, EventArgs.Empty);
                 Assert.Equal(new Size(860, 260), form.Size);
@@ -84,7 +71,7 @@ namespace ScalesView.Tests
                     form.mScaleForm.Select(t => t.Location));
                 form.Close();
 
-                form = Start();
+                form = Windows.Start();
                 Assert.Equal(new Size(1000, 400), form.Size);
                 Assert.Equal(new Point(40, 50), form.Location);
             }

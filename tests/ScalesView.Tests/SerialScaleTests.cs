@@ -11,24 +11,6 @@ namespace ScalesView.Tests
     /// </summary>
     public class SerialScaleTests
     {
-        static MainScalesView Start()
-        {
-            MainScalesView form = new MainScalesView();
-            form.Show();
-            Application.DoEvents();
-            return form;
-        }
-
-        static ScaleForm Tile(MainScalesView form, ScaleData.Protocols protocol, string port)
-        {
-            ScaleInfo si = new ScaleInfo(form.mKeys);
-            si.LoadFromTCPSearch(new ScaleData { IsScale = true, Protokol = protocol, Connection = port });
-            ScaleForm tile = new ScaleForm(si);
-            tile.MdiParent = form;
-            tile.Show();
-            return tile;
-        }
-
         static void Shows(ScaleForm tile, string weight, bool net)
         {
             Assert.True(Stub.WaitFor(() => tile.GetScaleWeight() == weight && tile.GetScaleLeds() == (net ? 2 : 0)),
@@ -41,7 +23,7 @@ namespace ScalesView.Tests
             Stub.Set("bk", "");
             using (new TempHome())
             {
-                MainScalesView form = Start();
+                MainScalesView form = Windows.Start();
                 Private.Call(form, "MenuSearchNewScales_Click", form, EventArgs.Empty);
                 Assert.Equal(new[] { "/dev/ttyUSB0 Protokol_BK", "/dev/ttyUSB1 Protokol_2", "/dev/ttyUSB2 Protokol_stndr" },
                     form.mScaleForm.Select(t => t.mScaleInfo.Connection + " " + t.mScaleInfo.ScaleProtokol).OrderBy(s => s));
@@ -54,7 +36,7 @@ namespace ScalesView.Tests
             Stub.Set("bk", "weight=1.234 unit=kg stable=1 net=0");
             using (new TempHome())
             {
-                ScaleForm tile = Tile(Start(), ScaleData.Protocols.Protokol_BK, "/dev/ttyUSB0");
+                ScaleForm tile = Windows.Tile(Windows.Start(), ScaleData.Protocols.Protokol_BK, "/dev/ttyUSB0");
                 Shows(tile, "1.234 кг", false);
                 Stub.Set("bk", "weight=-12.50 unit=g stable=1 net=1");
                 Shows(tile, "-12.50 г", true);
@@ -67,28 +49,17 @@ namespace ScalesView.Tests
             }
         }
 
-        [Fact]
-        public void Protocol2TileShowsWeightNetAndError21()
+        [Theory]
+        [InlineData("p2", ScaleData.Protocols.Protokol_2, "/dev/ttyUSB1", "weight=-10000 division=1 net=1", "-1.0000 кг")]
+        [InlineData("stndr", ScaleData.Protocols.Protokol_stndr, "/dev/ttyUSB2", "weight=1250 division=4 net=1", "12.50 кг")]
+        public void Protocol2AndStandardTilesShowWeightNetAndError21(string stub, ScaleData.Protocols protocol, string port, string reading, string weight)
         {
-            Stub.Set("p2", "weight=-10000 division=1 net=1");
+            Stub.Set(stub, reading);
             using (new TempHome())
             {
-                ScaleForm tile = Tile(Start(), ScaleData.Protocols.Protokol_2, "/dev/ttyUSB1");
-                Shows(tile, "-1.0000 кг", true);
-                Stub.Set("p2", "error=1");
-                Shows(tile, "Ошибка!", true);
-            }
-        }
-
-        [Fact]
-        public void StandardTileShowsWeightNetAndError21()
-        {
-            Stub.Set("stndr", "weight=1250 division=4 net=1");
-            using (new TempHome())
-            {
-                ScaleForm tile = Tile(Start(), ScaleData.Protocols.Protokol_stndr, "/dev/ttyUSB2");
-                Shows(tile, "12.50 кг", true);
-                Stub.Set("stndr", "error=1");
+                ScaleForm tile = Windows.Tile(Windows.Start(), protocol, port);
+                Shows(tile, weight, true);
+                Stub.Set(stub, "error=1");
                 Shows(tile, "Ошибка!", true);
             }
         }
@@ -99,8 +70,8 @@ namespace ScalesView.Tests
             Stub.Set("bk", "weight=0.75 unit=kg stable=1 net=1");
             using (new TempHome())
             {
-                MainScalesView form = Start();
-                ScaleForm tile = Tile(form, ScaleData.Protocols.Protokol_BK, "/dev/ttyUSB0");
+                MainScalesView form = Windows.Start();
+                ScaleForm tile = Windows.Tile(form, ScaleData.Protocols.Protokol_BK, "/dev/ttyUSB0");
                 Shows(tile, "0.75 кг", true);
                 using (MessageBoxes views = new MessageBoxes(f => f is ScaleSingleView
                     ? string.Join("|", ((Label)Private.Get(f, "tWeight")).Text, ((Label)Private.Get(f, "lNet")).Visible, form.WindowState)
