@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
@@ -25,14 +26,14 @@ namespace ScalesView
 
         /// <summary>
         /// Filled from the search threads and from socket and ping callbacks, as well as from the
-        /// caller's thread.
+        /// caller's thread, so both lists are synchronized.
         /// </summary>
-        public List<string> log_str = new List<string>();
-        public List<string> logIP_str = new List<string>();
+        public ArrayList log_str = ArrayList.Synchronized(new ArrayList());
+        public ArrayList logIP_str = ArrayList.Synchronized(new ArrayList());
 
         /// <summary>
-        /// Added to by async callbacks and by the serial thread while GetListIP waits.
-        /// ConnectCallback and TestCom add under a lock on this list.
+        /// Added to by async callbacks and by the serial thread while GetListIP waits. Every add,
+        /// and every read or clear that may meet one, is under a lock on this list.
         /// </summary>
         private List<TCPp> ip_datalist = new List<TCPp>();
         private int IPPort = 5001;
@@ -44,6 +45,11 @@ namespace ScalesView
         /// thread has finished.
         /// </summary>
         private bool _ComSearchStatus = true;
+        /// <summary>
+        /// Set once GetListIP has closed the network entries; a connect that completes later is
+        /// closed at once.
+        /// </summary>
+        private bool _IPSearchEnd = false;
 
         public ScaleSearchList()
         {
@@ -261,14 +267,16 @@ namespace ScalesView
         /// </summary>
         private void pingSender_Complete(object sender, PingCompletedEventArgs e)
         {
+            ((Ping)sender).Dispose();
+            // The user state is this ping's IPp; no caller hands in a waiter to signal.
             if (e.Cancelled)
             {
-                ((AutoResetEvent)e.UserState).Set();
+                (e.UserState as AutoResetEvent)?.Set();
                 return;
             }
             if (e.Error != null)
             {
-                ((AutoResetEvent)e.UserState).Set();
+                (e.UserState as AutoResetEvent)?.Set();
                 return;
             }
 
@@ -278,7 +286,7 @@ namespace ScalesView
             IPAddress cur_ip = ((IPp)e.UserState).cur_ip;
             if (r.Status == IPStatus.Success)
             {
-                if (cur_ip != ip)
+                if (!cur_ip.Equals(ip))
                 {
                     t = new TcpClient(AddressFamily.InterNetwork);
                     t.ReceiveTimeout = 1000;
@@ -411,9 +419,9 @@ namespace ScalesView
             }
         }
         /// <summary>
-        /// Every host that accepts the connection joins ip_datalist before any reply arrives.
-        /// GetScales therefore also returns hosts that never decode as scales, and their IsScale
-        /// stays false.
+        /// Every host that accepts the connection during the search joins ip_datalist once, before
+        /// any reply arrives. GetScales therefore also returns hosts that never decode as scales,
+        /// and their IsScale stays false.
         /// </summary>
         private void ConnectCallback(IAsyncResult ar)
         {
@@ -431,6 +439,13 @@ namespace ScalesView
                         t.tcp.GetStream().ReadTimeout = 100;
                         lock (ip_datalist)
                         {
+                            // A host already listed (it answered both the ping and the broadcast),
+                            // or one that connects after GetListIP closed the entries, is closed.
+                            if (_IPSearchEnd || ip_datalist.Exists(x => t.ip.Equals(x.ip)))
+                            {
+                                t.tcp.Close();
+                                return;
+                            }
                             ip_datalist.Add(t);
                         }
                         log_str.Add(string.Format("{0},{1}", t.ip.ToString(), "Connect, BeginSend 0xa0"));
@@ -460,16 +475,22 @@ namespace ScalesView
             if (!IsCOM && !IsIP)
                 return outList;
             // Entries from earlier calls are discarded here.
-            ip_datalist.Clear();
+            lock (ip_datalist)
+            {
+                ip_datalist.Clear();
+            }
             log_str.Clear();
             // Used by the ping-triggered connects, the UDP broadcast and the UDP-triggered
             // connects.
             IPPort = port;
 
             GetListIP(IsIP, IsCOM);            
-            for (int i = 0; i < ip_datalist.Count; i++)
+            lock (ip_datalist)
             {
-                outList.Add(ip_datalist[i].mScaleData);
+                for (int i = 0; i < ip_datalist.Count; i++)
+                {
+                    outList.Add(ip_datalist[i].mScaleData);
+                }
             }
             return outList;
         }
@@ -498,6 +519,7 @@ namespace ScalesView
         private void GetListIP(bool IsIP, bool IsCOM)
         {
             int i;
+            _IPSearchEnd = false;
             if (IsIP)
             {
                 ThreadProcessIP = new Thread(() => StartListIP());
@@ -525,18 +547,22 @@ namespace ScalesView
             }
             if (IsIP)
             {
-                for (i = 0; i < ip_datalist.Count; i++)
+                lock (ip_datalist)
                 {
-                    try
+                    _IPSearchEnd = true;
+                    for (i = 0; i < ip_datalist.Count; i++)
                     {
-                        if (ip_datalist[i].tcp.Connected)
+                        try
                         {
-                            ip_datalist[i].tcp.Close();
-                            log_str.Add(string.Format("{0},{1}", ip_datalist[i].tcp.Client.LocalEndPoint.ToString(), "Dicsonnect"));
+                            if (ip_datalist[i].tcp.Connected)
+                            {
+                                log_str.Add(string.Format("{0},{1}", ip_datalist[i].tcp.Client.LocalEndPoint.ToString(), "Dicsonnect"));
+                                ip_datalist[i].tcp.Close();
+                            }
                         }
-                    }
-                    catch
-                    {
+                        catch
+                        {
+                        }
                     }
                 }
             }
@@ -680,7 +706,10 @@ namespace ScalesView
                     }
                     if (DecodeBK(ip, InData))
                     {
-                        ip_datalist.Add(ip);
+                        lock (ip_datalist)
+                        {
+                            ip_datalist.Add(ip);
+                        }
                         sp.Close();
                         return true;
                     }
@@ -709,7 +738,15 @@ namespace ScalesView
                 sp.WriteTimeout = 300;
                 sp.ReadTimeout = 300;
                 byte[] outCommand = new byte[] { 0x4A };
-                sp.Write(outCommand, 0, 1);
+                try
+                {
+                    sp.Write(outCommand, 0, 1);
+                }
+                catch
+                {
+                    sp.Close();
+                    return false;
+                }
                 Thread.Sleep(200);
                 // Whatever arrived within 200 ms is taken as the whole reply.
                 if (sp.BytesToRead > 0)
@@ -718,7 +755,10 @@ namespace ScalesView
                     sp.Read(InData, 0, InData.Length);
                     if (DecodeP2(ip, InData))
                     {
-                        ip_datalist.Add(ip);
+                        lock (ip_datalist)
+                        {
+                            ip_datalist.Add(ip);
+                        }
                         sp.Close();
                         return true;
                     }                    
@@ -746,7 +786,15 @@ namespace ScalesView
                 sp.WriteTimeout = 300;
                 sp.ReadTimeout = 300;
                 byte[] outCommand = new byte[] { 0x45 };
-                sp.Write(outCommand, 0, 1);
+                try
+                {
+                    sp.Write(outCommand, 0, 1);
+                }
+                catch
+                {
+                    sp.Close();
+                    return false;
+                }
                 Thread.Sleep(200);
                 if (sp.BytesToRead > 0)
                 {
@@ -754,7 +802,10 @@ namespace ScalesView
                     sp.Read(InData, 0, InData.Length);
                     if (DecodeStndrt(ip, InData))
                     {
-                        ip_datalist.Add(ip);
+                        lock (ip_datalist)
+                        {
+                            ip_datalist.Add(ip);
+                        }
                         sp.Close();
                         return true;
                     }
