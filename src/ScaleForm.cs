@@ -255,6 +255,7 @@ namespace ScalesView
             }
             catch (Threading.ThreadAbortException)
             {
+                mScaleBK.Stop();
             }
         }
 

@@ -145,10 +145,10 @@ namespace ScalesView
             else { ErrorCode = -1; return -1; }
 
             // Skips the first five characters, which the shown checks treat as the stability and
-            // gross/net fields. A line shorter than five characters throws here, and an empty
-            // remainder throws at stm[0].
-            stm = tsbuf.Substring(5).Trim();
-            if (stm[0] == '-') 
+            // gross/net fields. A line that ends there leaves an empty remainder, which the split
+            // below rejects.
+            stm = tsbuf.Substring(Math.Min(5, tsbuf.Length)).Trim();
+            if (stm.StartsWith("-")) 
             { 
                 sig = -1; 
                 stm = stm.Substring(1).Trim(); 

@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.Linq;
 using System.Windows.Forms;
 using Xunit;
@@ -17,6 +18,17 @@ namespace ScalesView.Tests
                 string.Format("tile shows {0}, NET {1}", tile.GetScaleWeight(), tile.GetScaleLeds()));
         }
 
+        /// <summary>
+        /// How many of this process's open files are the pty behind the port.
+        /// </summary>
+        static int OpenCount(string port)
+        {
+            Process sh = Process.Start(new ProcessStartInfo("sh", string.Format(
+                "-c 'ls -l /proc/{0}/fd | grep -c \" $(readlink -f {1})$\"'", Process.GetCurrentProcess().Id, port))
+                { UseShellExecute = false, RedirectStandardOutput = true });
+            return int.Parse(sh.StandardOutput.ReadToEnd());
+        }
+
         [Fact]
         public void SearchMenuMakesOneTilePerSerialScale()
         {
@@ -31,7 +43,7 @@ namespace ScalesView.Tests
         }
 
         [Fact]
-        public void BKTileShowsTheStreamedReadingHidesWhenItStopsAndReturns()
+        public void BKTileShowsTheStreamedReadingHidesWhenItStopsOrIsCutReturnsAndFreesItsPortWhenDisabled()
         {
             Stub.Set("bk", "weight=1.234 unit=kg stable=1 net=0");
             using (new TempHome())
@@ -46,6 +58,17 @@ namespace ScalesView.Tests
                 Stub.Set("bk", "weight=2.500 unit=kg stable=0 net=0");
                 Assert.True(Stub.WaitFor(() => tile.Visible, 15000));
                 Shows(tile, "2.500   ", false);
+
+                // Lines that end after the stability and gross/net fields are rejected.
+                Stub.Set("bk", "weight= unit=");
+                Assert.True(Stub.WaitFor(() => !tile.Visible, 8000));
+                Stub.Set("bk", "weight=1.234 unit=kg");
+                Assert.True(Stub.WaitFor(() => tile.Visible, 15000));
+
+                // Disabling the driver lets go of the port at once, not only when the reader's
+                // 2 s timeout closes it (under Mono, where no event keeps reading).
+                tile.SetEnableDriver(false);
+                Assert.True(Stub.WaitFor(() => OpenCount("/dev/ttyUSB0") == 0, 1000));
             }
         }
 
