@@ -167,7 +167,7 @@ namespace ScalesView
                 {
                     int x = Math.Max(MinXSize, mFormSizes.LastSize.Width);
                     int y = Math.Max(MinYSize, mFormSizes.LastSize.Height);
-                    this.Size = mFormSizes.LastSize;
+                    this.Size = new Size(x, y);
                     ReplaceScalesWidows();
                 }
                 else if (WindowState == FormWindowState.Maximized && mFormSizes.LastWinState != FormWindowState.Maximized)
