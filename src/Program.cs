@@ -87,6 +87,10 @@ namespace ScalesView
                                 MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                         }
                     }
+                    // An owned mutex is released before its handle closes, so that the next start
+                    // does not find it abandoned.
+                    if (!svIsRunning)
+                        lhcMutex.ReleaseMutex();
                 }
             }
             else
@@ -139,6 +143,8 @@ namespace ScalesView
                                  MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                         }
                     }
+                    if (!svBKIsRunning)
+                        lhcMutex.ReleaseMutex();
                 }
             }
         }
