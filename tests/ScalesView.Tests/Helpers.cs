@@ -60,6 +60,8 @@ namespace ScalesView.Tests
 
         public MessageBoxes(Func<Form, string> describe = null)
         {
+            // A closed form stays visible until its modal loop ends: it is described once.
+            HashSet<Form> closed = new HashSet<Form>();
             watcher = new Thread(() =>
             {
                 while (!stop)
@@ -70,14 +72,17 @@ namespace ScalesView.Tests
                         foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
                         {
                             string text = null;
-                            if (f.Visible && f.Modal)
+                            if (f.Visible && f.Modal && !closed.Contains(f))
                                 f.Invoke((Action)(() =>
                                 {
                                     text = f.GetType().Name == "MessageBoxForm"
                                         ? (string)Private.Get(f, "msgbox_text")
                                         : describe == null ? null : describe(f);
                                     if (text != null)
+                                    {
                                         f.Close();
+                                        closed.Add(f);
+                                    }
                                 }));
                             if (text != null)
                                 lock (Texts)
