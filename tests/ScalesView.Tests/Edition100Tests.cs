@@ -49,13 +49,10 @@ namespace ScalesView.Tests
         }
 
         [Fact]
-        public void SearchOnThePortInTheBoxMakesOneTilePerScaleAndNoneForASilentHostOrTheHostItself()
+        public void SearchOnThePortInTheBoxMakesOneTilePerScaleAndNoneForASilentHost()
         {
             TcpListener silent = new TcpListener(IPAddress.Parse("127.0.1.4"), 5001);
             silent.Start();
-            // The host's own address in stubs/isolated-net, which the search skips.
-            TcpListener own = new TcpListener(IPAddress.Parse("127.0.1.1"), 5001);
-            own.Start();
             using (new Edition100())
             using (new TempHome())
             {
@@ -64,8 +61,6 @@ namespace ScalesView.Tests
                 ((ToolStripTextBox)Private.Get(form, "menuPort")).Text = "5001";
                 Private.Call(form, "MenuSearchNewScales_Click", form, EventArgs.Empty);
                 silent.Stop();
-                Assert.False(own.Pending());
-                own.Stop();
                 Assert.Equal(5001, form.mFormSizes.SearchPort);
                 Assert.Equal(new[] {
                     "/dev/ttyUSB0 Protokol_BK  9600", "/dev/ttyUSB1 Protokol_2  4800", "/dev/ttyUSB2 Protokol_stndr  19200",

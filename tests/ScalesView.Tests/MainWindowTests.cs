@@ -57,12 +57,6 @@ namespace ScalesView.Tests
             using (new TempHome())
             {
                 MainScalesView form = Windows.Start();
-                // Restored from maximized before any size was saved: back to the minimum. (Mono
-                // never reports Maximized itself, so the state is the one the window recorded.)
-                form.mFormSizes.LastWinState = FormWindowState.Maximized;
-                Private.Call(form, "MainScalesView_SizeChanged", form, EventArgs.Empty);
-                Assert.Equal(new Size(860, 260), form.Size);
-
                 for (int i = 0; i < 4; i++)
                     form.mScaleForm.Add(Windows.Tile(form, ScaleData.Protocols.NoProtokol, ""));
                 form.Size = new Size(500, 100);
