@@ -71,22 +71,22 @@ namespace ScalesView.Tests
                     {
                         foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
                         {
-                            string text = null;
                             if (f.Visible && f.Modal && !closed.Contains(f))
                                 f.Invoke((Action)(() =>
                                 {
-                                    text = f.GetType().Name == "MessageBoxForm"
+                                    string text = f.GetType().Name == "MessageBoxForm"
                                         ? (string)Private.Get(f, "msgbox_text")
                                         : describe == null ? null : describe(f);
+                                    // Kept before the close: the caller may read Texts as soon as
+                                    // the modal loop ends.
                                     if (text != null)
                                     {
+                                        lock (Texts)
+                                            Texts.Add(text);
                                         f.Close();
                                         closed.Add(f);
                                     }
                                 }));
-                            if (text != null)
-                                lock (Texts)
-                                    Texts.Add(text);
                         }
                     }
                     catch (InvalidOperationException) { }
