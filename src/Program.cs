@@ -33,11 +33,11 @@ namespace ScalesView
             // owns is created here, the others are merely probed.
             if (GlobalSettings.isProgName100)
             {
-                using (Mutex lhcMutex = new Mutex(false, SVMutexName))
+                using (Mutex ownMutex = new Mutex(false, SVMutexName))
                 {
                     // A zero timeout makes this a non-blocking check: false means another process
                     // already owns the mutex.
-                    svIsRunning = !lhcMutex.WaitOne(0, false);
+                    svIsRunning = !ownMutex.WaitOne(0, false);
 
                     try
                     {
@@ -90,17 +90,17 @@ namespace ScalesView
                     // An owned mutex is released before its handle closes, so that the next start
                     // does not find it abandoned.
                     if (!svIsRunning)
-                        lhcMutex.ReleaseMutex();
+                        ownMutex.ReleaseMutex();
                 }
             }
             else
             {
                 // Mirror of the branch above with the roles of the two viewer mutexes swapped.
-                using (Mutex lhcMutex = new Mutex(false, SVBKMutexName))
+                using (Mutex ownMutex = new Mutex(false, SVBKMutexName))
                 {
                     // Here this edition's own mutex is tested with a zero timeout; true means a
                     // copy is already running.
-                    svBKIsRunning = !lhcMutex.WaitOne(0, false);
+                    svBKIsRunning = !ownMutex.WaitOne(0, false);
 
                     try
                     {
@@ -144,7 +144,7 @@ namespace ScalesView
                         }
                     }
                     if (!svBKIsRunning)
-                        lhcMutex.ReleaseMutex();
+                        ownMutex.ReleaseMutex();
                 }
             }
         }
