@@ -100,7 +100,7 @@ namespace ScalesView
 
             timForScan.Start();
         }
-        public void StoreGefaultKeys(KeyConfig _key)
+        public void StoreDefaultKeys(KeyConfig _key)
         {
             if (!ScalesSaver.StoreKeys(_key))
             {
@@ -123,9 +123,9 @@ namespace ScalesView
                 this.Size = new Size(x, y);
                 size = this.Size;
             }
-            ReplaceScalesWidows();
+            ReplaceScalesWindows();
         }
-        private void ReplaceScalesWidows()
+        private void ReplaceScalesWindows()
         {
             Size size = this.Size;
             // Number of grid columns that fit the window width, never less than 1. Window i goes
@@ -168,11 +168,11 @@ namespace ScalesView
                     int x = Math.Max(MinXSize, mFormSizes.LastSize.Width);
                     int y = Math.Max(MinYSize, mFormSizes.LastSize.Height);
                     this.Size = new Size(x, y);
-                    ReplaceScalesWidows();
+                    ReplaceScalesWindows();
                 }
                 else if (WindowState == FormWindowState.Maximized && mFormSizes.LastWinState != FormWindowState.Maximized)
                 {
-                    ReplaceScalesWidows();
+                    ReplaceScalesWindows();
                 }
                 // Kept so the next SizeChanged can tell whether the window has just entered or
                 // left the maximized state.
@@ -187,7 +187,7 @@ namespace ScalesView
             timForScan.Stop();
             timForScan.Start();
         }
-        private bool StartBackgroundSearh(int _port)
+        private bool StartBackgroundSearch(int _port)
         {
             try
             {
@@ -313,7 +313,7 @@ namespace ScalesView
                 StartScaleSearch(mFormSizes.SearchPort, 1);
             else
                 StartScaleSearch(mFormSizes.SearchPort, 0);
-            if (isMerge) ReplaceScalesWidows();
+            if (isMerge) ReplaceScalesWindows();
             AddScaleFromList();
             FL.Close();
             Cursor = System.Windows.Forms.Cursors.Default;
