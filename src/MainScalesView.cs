@@ -202,20 +202,20 @@ namespace ScalesView
         }
         private void StartScaleSearch(int _port, int _mode)
         {
-            ScaleSearchList ScalesInfo = new ScaleSearchList();
+            ScaleSearchList scaleSearch = new ScaleSearchList();
             lock (mScaleData)
             {
                 switch(_mode)
                 {
                     case 0:
-                        mScaleData = ScalesInfo.GetScales(true);
+                        mScaleData = scaleSearch.GetScales(true);
                         break;
 
                     default:
-                        mScaleData = ScalesInfo.GetScales(_port);
+                        mScaleData = scaleSearch.GetScales(_port);
                         break;
                 }
-                ScalesInfo.StoreLog();
+                scaleSearch.StoreLog();
             }
         }
         private bool CreateScaleForm(ScaleInfo _si)
