@@ -121,7 +121,6 @@ namespace ScalesView
                 int x = Math.Max(MinXSize, size.Width);
                 int y = Math.Max(MinYSize, size.Height);
                 this.Size = new Size(x, y);
-                size = this.Size;
             }
             ReplaceScalesWindows();
         }
@@ -486,7 +485,7 @@ namespace ScalesView
         }
         private void F_Load_Load(object sender, EventArgs e)
         {
-            pFinish.Visible = (FullTime == 0) ? false : true;
+            pFinish.Visible = FullTime != 0;
             pFinish.Maximum = 100;
             lText.Text = sName;
             lAppName.Text = GlobalSettings.Name;
