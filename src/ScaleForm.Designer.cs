@@ -37,7 +37,7 @@ namespace ScalesView
             this.lScaleID = new System.Windows.Forms.Label();
             this.lInterface = new System.Windows.Forms.Label();
             this.lConnection = new System.Windows.Forms.Label();
-            this.timer1000mS = new System.Windows.Forms.Timer(this.components);
+            this.timer300mS = new System.Windows.Forms.Timer(this.components);
             this.pBackground.SuspendLayout();
             this.pWeight.SuspendLayout();
             this.SuspendLayout();
@@ -138,11 +138,11 @@ namespace ScalesView
             this.lConnection.Text = "Connection";
             this.lConnection.MouseDoubleClick += new System.Windows.Forms.MouseEventHandler(this.lConnection_MouseDoubleClick);
             // 
-            // timer1000mS
+            // timer300mS
             // 
-            this.timer1000mS.Enabled = true;
-            this.timer1000mS.Interval = 300;
-            this.timer1000mS.Tick += new System.EventHandler(this.timer1000mS_Tick);
+            this.timer300mS.Enabled = true;
+            this.timer300mS.Interval = 300;
+            this.timer300mS.Tick += new System.EventHandler(this.timer300mS_Tick);
             // 
             // ScaleForm
             // 
@@ -171,7 +171,7 @@ namespace ScalesView
         private System.Windows.Forms.Panel pBackground;
         private System.Windows.Forms.Label lInterface;
         private System.Windows.Forms.Label lConnection;
-        private System.Windows.Forms.Timer timer1000mS;
+        private System.Windows.Forms.Timer timer300mS;
         private System.Windows.Forms.Label lScaleID;
         private System.Windows.Forms.Panel pWeight;
         private System.Windows.Forms.Label tWeight;

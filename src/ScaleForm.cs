@@ -682,13 +682,13 @@ namespace ScalesView
 
         }
 
-        private void timer1000mS_Tick(object sender, EventArgs e)
+        private void timer300mS_Tick(object sender, EventArgs e)
         {
             
             string BufWeight;
             // The timer is stopped while the handler runs and restarted at the end, so the next
             // interval counts from when this update finishes.
-            timer1000mS.Stop();
+            timer300mS.Stop();
 
             if (mWeight != null)
             {
@@ -737,7 +737,7 @@ namespace ScalesView
                     lConnection.Text = mScaleInfo.Connection;
                 }
             }
-            timer1000mS.Start();
+            timer300mS.Start();
         }
 
         /// <summary>
@@ -790,12 +790,12 @@ namespace ScalesView
                 ThreadReadScaleWeight.IsBackground = true;
                 ThreadReadScaleWeight.Start();
                 //open timer
-                timer1000mS.Start();
+                timer300mS.Start();
             }
             else
             {
                 ThreadReadScaleWeight.Abort();
-                timer1000mS.Stop();
+                timer300mS.Stop();
 
             }
         }
