@@ -259,7 +259,7 @@ namespace ScalesView
             }
         }
 
-        private void ReadScaleWeight_P2(string sConnectString, ScaleData.Protocols prProtorol)
+        private void ReadScaleWeight_P2(string sConnectString, ScaleData.Protocols prProtocol)
         {
             int cnt = 0;
             bool bCon = false;
@@ -268,9 +268,9 @@ namespace ScalesView
             {
                 while (true)
                 {
-                    bCon = (mScaleP2.OpenConnection(sConnectString, prProtorol) != 0 ? false : true);
+                    bCon = (mScaleP2.OpenConnection(sConnectString, prProtocol) != 0 ? false : true);
                     mScaleInfo.SInterface = "RS232";
-                    switch (prProtorol)
+                    switch (prProtocol)
                     {
                         case ScaleData.Protocols.Protokol_2:
                             mScaleInfo.SName = string.Format("Весы MK/№2 ({0})",sConnectString);
@@ -480,7 +480,7 @@ namespace ScalesView
             int ret;
             int iCntError = 0;
             bool bCon = false;
-            bool bChageBoud = false;
+            bool bChangeBoud = false;
             string BufSN = mScaleInfo.SN;
             Log mLog = new Log(sConnectString.Split(new Char[] { ':' })[0], true);
 
@@ -504,7 +504,7 @@ namespace ScalesView
                     // RS232 or USB. The rate was already copied into mScaleK above, so the flipped
                     // value applies on the next pass. For example, 4800 is tried now and 57600 on
                     // the next attempt, including after a working session drops.
-                    if (bChageBoud) mScaleInfo.ComBoude = (mScaleInfo.ComBoude == 4800 ? 57600 : 4800);
+                    if (bChangeBoud) mScaleInfo.ComBoude = (mScaleInfo.ComBoude == 4800 ? 57600 : 4800);
                     ret = mScaleK.OpenConnection();
                     if (ret != 0)
                     {
@@ -586,11 +586,11 @@ namespace ScalesView
                         {
                             case 0:
                                 mScaleInfo.SInterface = "RS232";
-                                bChageBoud = true;
+                                bChangeBoud = true;
                                 break;
                             case 1:
                                 mScaleInfo.SInterface = "USB";
-                                bChageBoud = true;
+                                bChangeBoud = true;
                                 break;
                             case 2:
                                 mScaleInfo.SInterface = "Ethernet";
@@ -748,12 +748,12 @@ namespace ScalesView
         private void CreateScaleSingleView()
         {
 
-            ScaleSingleView fCashFont = new ScaleSingleView(mScaleInfo.SName, mScaleInfo.SN, this, mScaleInfo.mKey);
+            ScaleSingleView fSingleView = new ScaleSingleView(mScaleInfo.SName, mScaleInfo.SN, this, mScaleInfo.mKey);
             this.MdiParent.WindowState = FormWindowState.Minimized;
             this.MdiParent.Update();
-            fCashFont.ShowDialog();
+            fSingleView.ShowDialog();
             this.MdiParent.WindowState = FormWindowState.Normal;
-            fCashFont.Dispose();
+            fSingleView.Dispose();
         }
 
         /// <summary>
