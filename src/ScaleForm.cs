@@ -268,7 +268,7 @@ namespace ScalesView
             {
                 while (true)
                 {
-                    bCon = (mScaleP2.OpenConnection(sConnectString, prProtocol) != 0 ? false : true);
+                    bCon = mScaleP2.OpenConnection(sConnectString, prProtocol) == 0;
                     mScaleInfo.SInterface = "RS232";
                     switch (prProtocol)
                     {
