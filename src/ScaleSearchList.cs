@@ -80,10 +80,10 @@ namespace ScalesView
             public string ComPort = "";
             public ScaleData mScaleData;
 
-            public TCPp(IPAddress ip1, int _port, TcpClient ip2)
+            public TCPp(IPAddress _ip, int _port, TcpClient _tcp)
             {
-                ip = ip1;
-                tcp = ip2;
+                ip = _ip;
+                tcp = _tcp;
                 port = _port;
                 buff = new byte[50];
                 LastCommand = -1;
@@ -291,8 +291,8 @@ namespace ScalesView
                     t = new TcpClient(AddressFamily.InterNetwork);
                     t.ReceiveTimeout = 1000;
 
-                    TCPp ip1 = new TCPp(ip, IPPort, t);
-                    t.BeginConnect(ip, IPPort, new AsyncCallback(ConnectCallback), ip1);
+                    TCPp scale = new TCPp(ip, IPPort, t);
+                    t.BeginConnect(ip, IPPort, new AsyncCallback(ConnectCallback), scale);
                     string s = string.Format("Send Connect: {0},{1},{2},{3}", ip.ToString(), cur_ip.ToString(), r.Address.ToString(), r.Status.ToString());
                     logIP_str.Add(s);
                 }
@@ -305,13 +305,13 @@ namespace ScalesView
         /// </summary>
         public void UdpReceiveCallback(IAsyncResult ar)
         {
-            UdpClient ip = ((UdpState)(ar.AsyncState)).u;
-            IPEndPoint ip1 = ((UdpState)(ar.AsyncState)).e;
+            UdpClient u = ((UdpState)(ar.AsyncState)).u;
+            IPEndPoint ep = ((UdpState)(ar.AsyncState)).e;
             try
             {
                 // Throws once StartListUDP closes the client while receives are still pending.
                 // Those receives are dropped here.
-                ip.EndReceive(ar, ref ip1);
+                u.EndReceive(ar, ref ep);
             }
             catch
             {
@@ -319,11 +319,11 @@ namespace ScalesView
             }
 
             TcpClient t = new TcpClient(AddressFamily.InterNetwork);
-            logIP_str.Add("Find UDP IP " + ip1.Address.ToString() + " Send Connewct");
+            logIP_str.Add("Find UDP IP " + ep.Address.ToString() + " Send Connewct");
             t.ReceiveTimeout = 1000;
 
-            TCPp ip2 = new TCPp(ip1.Address, IPPort, t);
-            t.BeginConnect(ip1.Address, IPPort, new AsyncCallback(ConnectCallback), ip2);
+            TCPp scale = new TCPp(ep.Address, IPPort, t);
+            t.BeginConnect(ep.Address, IPPort, new AsyncCallback(ConnectCallback), scale);
         }
 
         /// <summary>
@@ -593,7 +593,7 @@ namespace ScalesView
             }
             if (sp.IsOpen)
             {
-                TCPp ip = new TCPp(comport);
+                TCPp scale = new TCPp(comport);
                 sp.WriteTimeout = 300;
                 sp.ReadTimeout = 300;
                 byte[] outCommand;
@@ -605,32 +605,32 @@ namespace ScalesView
                         case 0:
                             outCommand = commandA0;
                             readLen = 14;
-                            ip.LastCommand = 0xA0;
+                            scale.LastCommand = 0xA0;
                             log_str.Add(string.Format("{0}:{1},Send A0", comport, boude));
                             break;
                         case 1:
                             outCommand = command90;
-                            ip.LastCommand = 0x90;
+                            scale.LastCommand = 0x90;
                             readLen = 12;
                             log_str.Add(string.Format("{0}:{1}, Send 90", comport, boude));
                             break;
                         case 2:
                             outCommand = command00;
-                            ip.LastCommand = 0x00;
+                            scale.LastCommand = 0x00;
                             readLen = 34;
                             lock (ip_datalist)
                             {
                                 // Any baud other than 57600 is recorded as 4800. The entry is
                                 // added before the 00 exchange, so it stays listed even if that
                                 // exchange fails.
-                                ip.mScaleData.Boude = boude == 57600 ? ScaleData.RS232Boude.Baude57600 : ScaleData.RS232Boude.Baude4800;
-                                ip_datalist.Add(ip);
+                                scale.mScaleData.Boude = boude == 57600 ? ScaleData.RS232Boude.Baude57600 : ScaleData.RS232Boude.Baude4800;
+                                ip_datalist.Add(scale);
                                 log_str.Add(string.Format("{0}:{1},Send 00", comport, boude));
                             }
                             break;
                         default:
                             outCommand = command00;
-                            ip.LastCommand = -1;
+                            scale.LastCommand = -1;
                             readLen = 34;
                             break;
                     }
@@ -647,21 +647,21 @@ namespace ScalesView
                     Thread.Sleep(200);
                     try
                     {
-                        sp.Read(ip.buff, 0, readLen);                         
+                        sp.Read(scale.buff, 0, readLen);                         
                     }
                     catch (TimeoutException)
                     {
                         sp.Close();
                         return false;
                     }
-                    if (!DecodeCOM(ip))
+                    if (!DecodeCOM(scale))
                     {
                         sp.Close();
                         return false;
                     }
                     // 0x44 falls to the default case, so a next read that does not reach byte 5
                     // fails decoding instead of reusing the previous code.
-                    ip.buff[5] = 0x44;
+                    scale.buff[5] = 0x44;
 
                 }                                
                 sp.Close();
@@ -689,7 +689,7 @@ namespace ScalesView
             }
             if (sp.IsOpen)
             {
-                TCPp ip = new TCPp(comport);
+                TCPp scale = new TCPp(comport);
                 sp.WriteTimeout = 300;
                 sp.ReadTimeout = 300;
                 for (int i = 0; i < 4; i++)
@@ -704,11 +704,11 @@ namespace ScalesView
                         sp.Close();
                         return false;
                     }
-                    if (DecodeBK(ip, InData))
+                    if (DecodeBK(scale, InData))
                     {
                         lock (ip_datalist)
                         {
-                            ip_datalist.Add(ip);
+                            ip_datalist.Add(scale);
                         }
                         sp.Close();
                         return true;
@@ -734,7 +734,7 @@ namespace ScalesView
             }
             if (sp.IsOpen)
             {
-                TCPp ip = new TCPp(comport);
+                TCPp scale = new TCPp(comport);
                 sp.WriteTimeout = 300;
                 sp.ReadTimeout = 300;
                 byte[] outCommand = new byte[] { 0x4A };
@@ -753,11 +753,11 @@ namespace ScalesView
                 {
                     byte[] InData = new byte[sp.BytesToRead];
                     sp.Read(InData, 0, InData.Length);
-                    if (DecodeP2(ip, InData))
+                    if (DecodeP2(scale, InData))
                     {
                         lock (ip_datalist)
                         {
-                            ip_datalist.Add(ip);
+                            ip_datalist.Add(scale);
                         }
                         sp.Close();
                         return true;
@@ -782,7 +782,7 @@ namespace ScalesView
             }
             if (sp.IsOpen)
             {
-                TCPp ip = new TCPp(comport);
+                TCPp scale = new TCPp(comport);
                 sp.WriteTimeout = 300;
                 sp.ReadTimeout = 300;
                 byte[] outCommand = new byte[] { 0x45 };
@@ -800,11 +800,11 @@ namespace ScalesView
                 {
                     byte[] InData = new byte[sp.BytesToRead];
                     sp.Read(InData, 0, InData.Length);
-                    if (DecodeStndrt(ip, InData))
+                    if (DecodeStndrt(scale, InData))
                     {
                         lock (ip_datalist)
                         {
-                            ip_datalist.Add(ip);
+                            ip_datalist.Add(scale);
                         }
                         sp.Close();
                         return true;
@@ -864,10 +864,10 @@ namespace ScalesView
                         byte[] buffer = Encoding.ASCII.GetBytes(".............................");
                         // TTL 200 with don't-fragment set. Each ping waits up to 3000 ms.
                         PingOptions options = new PingOptions(200, true);
-                        IPp ip1 = new IPp(ip, BroadCIP[i], i);
+                        IPp state = new IPp(ip, BroadCIP[i], i);
                         // Returns at once. Replies arrive in pingSender_Complete while GetListIP
                         // sleeps.
-                        pingSender.SendAsync(ip, 3000, buffer, options, ip1);
+                        pingSender.SendAsync(ip, 3000, buffer, options, state);
                         logIP_str.Add("Ping: " + ip.ToString());
                     }
                     catch
@@ -930,10 +930,10 @@ namespace ScalesView
         {
             public IPAddress ip = IPAddress.None;
             public IPAddress cur_ip = IPAddress.None;
-            public IPp(IPAddress ip1, IPAddress ip2, int _id)
+            public IPp(IPAddress _ip, IPAddress _cur_ip, int _id)
             {
-                ip = ip1;
-                cur_ip = ip2;
+                ip = _ip;
+                cur_ip = _cur_ip;
             }
         }
     }
