@@ -853,12 +853,11 @@ namespace ScalesView
             {
                 Ping pingSender;
                 byte[] b = BroadCIP[i].GetAddressBytes();
-                byte[] pArp = new byte[] { b[0], b[1], b[2], b[3] };
                 for (int j = 1; j < 254; j++)
                 {
                     try
                     {
-                        IPAddress ip = IPAddress.Parse(string.Format("{0}.{1}.{2}.{3}", pArp[0].ToString(), pArp[1].ToString(), pArp[2].ToString(), j));
+                        IPAddress ip = IPAddress.Parse(string.Format("{0}.{1}.{2}.{3}", b[0], b[1], b[2], j));
                         pingSender = new Ping();
                         pingSender.PingCompleted += new PingCompletedEventHandler(pingSender_Complete);
                         byte[] buffer = Encoding.ASCII.GetBytes(".............................");
@@ -891,10 +890,8 @@ namespace ScalesView
                         udp = new UdpClient();
 
                         ScalesSyrifenLocal sl = new ScalesSyrifenLocal();
-                        string[] ipsp = Address[i].ToString().Split(new char[] { '.', ',', ':', ';' });
 
-                        IPAddress remoteIpEndPoint = IPAddress.Broadcast;
-                        IPEndPoint EP0 = new IPEndPoint(remoteIpEndPoint, IPPort);
+                        IPEndPoint EP0 = new IPEndPoint(IPAddress.Broadcast, IPPort);
                         byte[] pl;
                         sl.CodeData(0, out pl);
                         udp.Send(pl, pl.Length, EP0);
