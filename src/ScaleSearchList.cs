@@ -118,7 +118,7 @@ namespace ScalesView
         /// </summary>
         private bool DecodeIP(TCPp _scale)
         {
-            int e;
+            int sn;
             _scale.LastAnsver = _scale.buff[5];
             switch (_scale.buff[5])
             {
@@ -127,8 +127,8 @@ namespace ScalesView
                     // The serial number is four little-endian bytes, e.g. 39 30 00 00 gives 12345.
                     // A top byte of 0x80 or more gives a negative number because int arithmetic
                     // wraps.
-                    e = _scale.buff[11] + (_scale.buff[12] * 256) + (_scale.buff[13] * 65536) + (_scale.buff[14] * 16777216);
-                    _scale.mScaleData.SN = e.ToString();
+                    sn = _scale.buff[11] + (_scale.buff[12] * 256) + (_scale.buff[13] * 65536) + (_scale.buff[14] * 16777216);
+                    _scale.mScaleData.SN = sn.ToString();
                     // Byte 15 equal to zero means Protokol_1C. Any other value means Protokol_100.
                     _scale.mScaleData.Protokol = _scale.buff[15] == 0 ? ScaleData.Protocols.Protokol_1C : ScaleData.Protocols.Protokol_100;
                     // Any byte is cast, so values outside 0 to 3 give an unnamed Interfaces value.
@@ -136,8 +136,8 @@ namespace ScalesView
                     _scale.mScaleData.Interface = (ScaleData.Interfaces)_scale.buff[22];
                     return true;
                 case 0x50://SN
-                    e = (_scale.buff[6] + (_scale.buff[7] * 256) + (_scale.buff[8] * 65536) + (_scale.buff[9] * 16777216));
-                    _scale.mScaleData.SN = e.ToString();
+                    sn = (_scale.buff[6] + (_scale.buff[7] * 256) + (_scale.buff[8] * 65536) + (_scale.buff[9] * 16777216));
+                    _scale.mScaleData.SN = sn.ToString();
                     _scale.mScaleData.Interface = ScaleData.Interfaces.Ethernet;
                     return true;
                 case 0x10:
@@ -230,22 +230,22 @@ namespace ScalesView
         /// </summary>
         private bool DecodeCOM(TCPp _scale)
         {
-            int e;
+            int sn;
             _scale.LastAnsver = _scale.buff[5];
             switch (_scale.buff[5])
             {
                 case 0x01://IDN
                     log_str.Add(string.Format("{0},Receive 01", _scale.ComPort));
                     _scale.mScaleData.IDN = string.Format("{0:X2}{1:X2}{2:X2}", _scale.buff[8], _scale.buff[9], _scale.buff[10]);
-                    e = _scale.buff[11] + (_scale.buff[12] * 256) + (_scale.buff[13] * 65536) + (_scale.buff[14] * 16777216);
-                    _scale.mScaleData.SN = e.ToString();
+                    sn = _scale.buff[11] + (_scale.buff[12] * 256) + (_scale.buff[13] * 65536) + (_scale.buff[14] * 16777216);
+                    _scale.mScaleData.SN = sn.ToString();
                     _scale.mScaleData.Protokol = _scale.buff[15] == 0 ? ScaleData.Protocols.Protokol_1C : ScaleData.Protocols.Protokol_100;
                     _scale.mScaleData.Interface = (ScaleData.Interfaces)_scale.buff[22];
                     return true;
                 case 0x50://SN
                     log_str.Add(string.Format("{0},Receive 50", _scale.ComPort));
-                    e = (_scale.buff[6] + (_scale.buff[7] * 256) + (_scale.buff[8] * 65536) + (_scale.buff[9] * 16777216));
-                    _scale.mScaleData.SN = e.ToString();
+                    sn = (_scale.buff[6] + (_scale.buff[7] * 256) + (_scale.buff[8] * 65536) + (_scale.buff[9] * 16777216));
+                    _scale.mScaleData.SN = sn.ToString();
                     _scale.mScaleData.Interface = ScaleData.Interfaces.RS232;
                     return true;
                 case 0x10:
@@ -340,8 +340,8 @@ namespace ScalesView
                 {
                     if (t.tcp.Connected)
                     {
-                        int n2 = t.tcp.GetStream().EndRead(ar);
-                        if (n2 > 0)
+                        int n = t.tcp.GetStream().EndRead(ar);
+                        if (n > 0)
                         {
                             log_str.Add(string.Format("{0},{1}", t.ip.ToString(), "Begin Decode"));
                             if (DecodeIP(t))
@@ -840,19 +840,19 @@ namespace ScalesView
             string PcHost = Dns.GetHostName();
             IPHostEntry IpEntry = Dns.GetHostEntry(PcHost);
             IPAddress[] Address = IpEntry.AddressList;
-            List<IPAddress> BroadCIP = new List<IPAddress>();
+            List<IPAddress> LocalIP = new List<IPAddress>();
             for (int i = 0; i < Address.Length; i++)
             {
                 if (Address[i].AddressFamily == AddressFamily.InterNetwork)
                 {
                     if (Address[i].ToString() != "127.0.0.1")
-                        BroadCIP.Add(Address[i]);
+                        LocalIP.Add(Address[i]);
                 }
             }
-            for (int i = 0; i < BroadCIP.Count; i++)
+            for (int i = 0; i < LocalIP.Count; i++)
             {
                 Ping pingSender;
-                byte[] b = BroadCIP[i].GetAddressBytes();
+                byte[] b = LocalIP[i].GetAddressBytes();
                 for (int j = 1; j < 254; j++)
                 {
                     try
@@ -863,7 +863,7 @@ namespace ScalesView
                         byte[] buffer = Encoding.ASCII.GetBytes(".............................");
                         // TTL 200 with don't-fragment set. Each ping waits up to 3000 ms.
                         PingOptions options = new PingOptions(200, true);
-                        IPp state = new IPp(ip, BroadCIP[i], i);
+                        IPp state = new IPp(ip, LocalIP[i], i);
                         // Returns at once. Replies arrive in pingSender_Complete while GetListIP
                         // sleeps.
                         pingSender.SendAsync(ip, 3000, buffer, options, state);
