@@ -62,10 +62,9 @@ namespace ScalesView
             var splitted = buffer.Split('\n');
             if (splitted.Length > 1)
             {
-                var ret = splitted[0];
                 buffer = splitted[splitted.Length - 1];
                 lock (dataLock)
-                    StrDataIn = ret;
+                    StrDataIn = splitted[0];
             }
             timeout = 0;
         }
