@@ -33,7 +33,7 @@ namespace ScalesView.Tests
     }
 
     /// <summary>
-    /// Jobs of the 100 edition on the stand-ins of stubs/run: protocol 100 on 127.0.1.2:5001 and
+    /// The 100 edition on the stand-ins of stubs/run: protocol 100 on 127.0.1.2:5001 and
     /// /dev/ttyUSB3, 1C on 127.0.1.3:5001.
     /// </summary>
     public class Edition100Tests

@@ -7,8 +7,8 @@ using Xunit;
 namespace ScalesView.Tests
 {
     /// <summary>
-    /// Jobs on the serial stand-ins of stubs/run: BK on /dev/ttyUSB0, protocol 2 on /dev/ttyUSB1,
-    /// standard on /dev/ttyUSB2, protocol 100 on /dev/ttyUSB3.
+    /// Tiles and search on the serial stand-ins of stubs/run: BK on /dev/ttyUSB0, protocol 2 on
+    /// /dev/ttyUSB1, standard on /dev/ttyUSB2, protocol 100 on /dev/ttyUSB3.
     /// </summary>
     public class SerialScaleTests
     {
