@@ -32,7 +32,7 @@ namespace ScalesView
         }
         private void Form1_Load(object sender, EventArgs e)
         {
-            int ik;
+            int ret;
             string progVer = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.ToString();
             Text = String.Format("{0} v{1}", GlobalSettings.Name, progVer);
             menuPort.Visible = GlobalSettings.isTCP_En;
@@ -73,12 +73,12 @@ namespace ScalesView
                 }
             }
             
-            ik = ScalesSaver.RestoreScales(out mScalesRegsList);
-            if (ik <= 0)
+            ret = ScalesSaver.RestoreScales(out mScalesRegsList);
+            if (ret <= 0)
             {
                 // A negative result is a read error and gets a warning; zero just means there is
                 // nothing saved. Both fall back to an empty list.
-                if(ik<0)Messages.MessageWarning("Ошибка чтения файла параметров весов (E7005)");
+                if(ret<0)Messages.MessageWarning("Ошибка чтения файла параметров весов (E7005)");
                 mScalesRegsList = new ScalesList();
                 if (!ScalesSaver.StoreScales(mScalesRegsList))
                 {
@@ -276,7 +276,7 @@ namespace ScalesView
             }
             return false;
         }
-        private bool MergeScalesLeft()
+        private bool CloseIdleScales()
         {
             bool ret = false;
             // The loop runs backwards so RemoveAt does not skip the next window. It returns true
@@ -300,7 +300,7 @@ namespace ScalesView
             F_Load FL;
             // Idle windows are closed before the search so their scales come back as fresh windows
             // rather than being reconnected.
-            bool isMerge = MergeScalesLeft();
+            bool isClosed = CloseIdleScales();
             FL = new F_Load("Идет поиск...");
             FL.Show();
             FL.Update();
@@ -312,7 +312,7 @@ namespace ScalesView
                 StartScaleSearch(mFormSizes.SearchPort, 1);
             else
                 StartScaleSearch(mFormSizes.SearchPort, 0);
-            if (isMerge) ReplaceScalesWindows();
+            if (isClosed) ReplaceScalesWindows();
             AddScaleFromList();
             FL.Close();
             Cursor = System.Windows.Forms.Cursors.Default;
